@@ -61,4 +61,9 @@ partial class CustomObjectFactory
             Monitor.Exit(syncObject_);
         }
     }
+
+    private static void Log(string message)
+    {
+        Console.Error.WriteLine(message);
+    }
 }

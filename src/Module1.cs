@@ -28,6 +28,14 @@ internal partial class Module1
 	 }
 
 	 /// <summary>
+	 /// Reads the engine's zero-terminated ANSI strings and creates the named class from the library.
+	 /// </summary>
+	 private static unsafe object createCustomObject(sbyte* home, sbyte* library, sbyte* name)
+	 {
+		  return CustomObjectFactory.Create(Marshal.PtrToStringAnsi((IntPtr)home), Marshal.PtrToStringAnsi((IntPtr)library), Marshal.PtrToStringAnsi((IntPtr)name));
+	 }
+
+	 /// <summary>
 	 /// Returns null on any failure, with the reason in errBuff. Only this loader passes
 	 /// libraryAbsolutePath to createCustomObject; library is not used.
 	 /// </summary>
