@@ -20,7 +20,6 @@ partial class CustomObjectFactory
             // The cache key is the file name only, lowercased, so two libraries with the same name
             // in different folders share one entry.
             string assemblyName = Path.GetFileName(library).ToLowerInvariant();
-            foundInLibrary = null;
             if (loaded_.TryGetValue(assemblyName, out foundInLibrary) == false) {
                 try {
                     foundInLibrary = Assembly.LoadFrom(library);
